@@ -1,7 +1,6 @@
 using JALLATIX.EIVS.Framework.Gui.Interface;
 using ICSharpCode.Core;
 using JALLATIX.CU.DeviceShare.UI;
-using DevExpress.Xpf.Core;
 using JALLATIX.EIVS.CoreService.Services;
 using System.Windows;
 using JALLATIX.CU.Common.Utils;

@@ -5,7 +5,6 @@ using JALLATIX.CU.CommonBusiness.Device;
 using JALLATIX.CU.Common.Utils;
 using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.CU.Entity.DTO;
-using JALLATIX.CU.Entity.DTO.Device;
 using JALLATIX.CU.Entity.Enums;
 using JALLATIX.EIVS.CoreService;
 using JALLATIX.EIVS.CoreService.Exceptions;

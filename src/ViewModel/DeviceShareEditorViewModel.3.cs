@@ -3,8 +3,6 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
     using JALLATIX.CU.Common.Utils;
     using JALLATIX.CU.Common.ViewModel;
     using JALLATIX.CU.Common.ViewModel.DeviceTree;
-    using JALLATIX.CU.DeviceShareBusiness.Entity;
-    using JALLATIX.CU.Entity.Capbility;
     using JALLATIX.CU.Entity.DTO;
     using JALLATIX.CU.Entity.Enums;
     using JALLATIX.EIVS.CoreService;

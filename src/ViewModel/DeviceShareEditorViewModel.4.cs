@@ -15,14 +15,11 @@ using DevExpress.Xpf.Grid;
 using JALLATIX.CU.DeviceShare.UI;
 using JALLATIX.EIVS.CoreService.Exceptions;
 using JALLATIX.CU.CommonBusiness.Device;
-using JALLATIX.CU.Entity.DTO.Device;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using JALLATIX.CU.Common.ViewModel.DeviceTree;
 using JALLATIX.EIVS.CoreService.Extensions;
-using DevExpress.Xpf.Core.Native;
 using JALLATIX.CU.DeviceShare.UI.DeviceShare;
-using JALLATIX.CU.CommonBusiness.Protocol;
 using System.Windows.Input;
 namespace JALLATIX.CU.DeviceShare.ViewModel
 {
@@ -159,6 +156,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             while (stack.Count > 0)
             {
                 TreeItemBase item = stack.Pop();
+                item.Children.ForEach(stack.Push);
                 if (item is CameraTreeItemViewModel)
                 {
                     CameraTreeItemViewModel camera = (CameraTreeItemViewModel)item;
@@ -243,8 +241,8 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         /// </summary>
         public void SearchSourceTree()
         {
-            // Nothing is queried for blank input. A null search text would throw here.
-            if (string.IsNullOrEmpty(SourceSearchText.Trim()))
+            // Nothing is queried for blank or missing input.
+            if (string.IsNullOrWhiteSpace(SourceSearchText))
             {
                 return;
             }

@@ -4,33 +4,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using JALLATIX.CU.Common.Commands;
 using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.CU.Common.ViewModel.DeviceTree;
 using JALLATIX.CU.CommonBusiness.Config;
-using DevExpress.Data;
-using JALLATIX.CU.CommonBusiness.Person;
 using JALLATIX.CU.Entity.DTO;
-using JALLATIX.CU.Entity.DTO.Device;
 using JALLATIX.CU.Common.UI;
-using DevExpress.Xpf.Editors;
-using DevExpress.Data.Filtering;
 using JALLATIX.CU.Common;
 using JALLATIX.CU.Entity.Enums;
-using JALLATIX.CU.Common.Behaviors;
 using Microsoft.Win32;
 using JALLATIX.CU.Common.Utils;
-using JALLATIX.CU.Common.Converters;
-using JALLATIX.CU.Common.UI.TreeList;
-using JALLATIX.CU.Common.BizConvert;
-using JALLATIX.CU.CommonBusiness.Exceptions;
 using System.Threading.Tasks;
 using JALLATIX.CU.CommonBusiness;
-using JALLATIX.CU.Common.Framework.Context.Messages;
 using JALLATIX.EIVS.CoreService.Services;
-using JALLATIX.CU.CommonBusiness.DomainGroup;
 using JALLATIX.EIVS.CoreService.Extensions;
-using JALLATIX.CU.CommonBusiness.DeviceExtension;
 using JALLATIX.EIVS.CoreService;
 using JALLATIX.CU.DeviceShare.UI.DeviceShare;
 using JALLATIX.EIVS.CoreService.Exceptions;
@@ -173,8 +159,6 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             }
             IsRefreshing = false;
         }
-
-        public Action<List<TreeItemBase>> SelectSourceItems { get; set; }
 
         private void SourceTree_EndDataUpdate(object sender, EventArgs e)
         {
@@ -355,7 +339,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                        ParentID = string.Empty,
                         Name = groupItem2.Entity.DomainName,
                         DeviceID = string.Empty,
-                        ParentGroupID = this.GetParentGroupID(groupItem)
+                        ParentGroupID = GetParentGroupID(groupItem)
                 };
             }
             else if (groupItem is DeviceGroupItem)//选中是设备组节点
@@ -371,7 +355,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                       ParentID = string.Empty,
                        Name = groupItem2.Entity.GroupName,
                        DeviceID = string.Empty,
-                        ParentGroupID = this.GetParentGroupID(groupItem)
+                        ParentGroupID = GetParentGroupID(groupItem)
                 };
             }
             // Each domain or group is shared on its own as a Regional entry with an empty

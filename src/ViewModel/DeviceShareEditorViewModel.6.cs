@@ -7,16 +7,13 @@ using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.CU.Common.ViewModel.DeviceTree;
 using JALLATIX.CU.CommonBusiness.Device;
 using JALLATIX.CU.Entity.DTO;
-using JALLATIX.CU.Entity.DTO.Device;
 using JALLATIX.CU.Entity.Enums;
 using JALLATIX.EIVS.CoreService;
 using JALLATIX.EIVS.CoreService.Exceptions;
 using JALLATIX.EIVS.CoreService.Extensions;
 using JALLATIX.EIVS.CoreService.Services;
 using JALLATIX.EIVS.Framework;
-using JALLATIX.CU.CommonBusiness.Service;
 using DevExpress.Xpf.Grid;
-using JALLATIX.CU.Entity.DTO.Domain;
 
 namespace JALLATIX.CU.DeviceShare.ViewModel
 {
@@ -391,6 +388,15 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             return 1;
         }
 
+
+        /// <summary>
+        /// 是否已共享在目标节点的同一级下
+        /// </summary>
+        private bool IsSameLevelGroup(ShareDevTreeItemViewModel item, TreeItemBase parent)
+        {
+            string parentID = GetParentID(parent);
+            return DeviceCodeShareItemsDict.ContainsKeyDuplicate(item.Entity.OriginDevCode, p => p.Entity.ParentID == parentID);
+        }
 
         private string GetParentID(TreeItemBase parent)
         {

@@ -6,9 +6,7 @@ using JALLATIX.CU.Common.ViewModel;
 using JALLATIX.CU.CommonBusiness.Common;
 using JALLATIX.CU.Entity.Enums;
 using JALLATIX.CU.Entity.DTO;
-using JALLATIX.CU.Entity.DTO.Device;
 using JALLATIX.CU.CommonBusiness.Device;
-using JALLATIX.CU.Entity.Constant;
 using JALLATIX.EIVS.CoreService.Extensions;
 using JALLATIX.EIVS.CoreService;
 using System.Data;
@@ -18,16 +16,12 @@ using System.Windows;
 using JALLATIX.CU.Common.Utils;
 using JALLATIX.CU.Entity;
 using JALLATIX.EIVS.CoreService.Exceptions;
-using JALLATIX.CU.CommonBusiness.LocalResource;
 using JALLATIX.CU.DeviceShareBusiness;
-using JALLATIX.EIVS.CoreService.Pagination;
 using System.IO;
 using Microsoft.Win32;
 using JALLATIX.CU.Entity.ExceptionCode;
 using JALLATIX.CU.DeviceShare.UI.DeviceShare;
-using JALLATIX.CU.CommonBusiness.Extensions;
 using System.Timers;
-using JALLATIX.CU.Common.Utils.Language;
 using JALLATIX.CU.Entity.Constants;
 using JALLATIX.EIVS.CoreService.Utils;
 
@@ -52,8 +46,8 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
 
         internal void ZoomToShareItem(TreeItemBase sourceItem)
         {
-            // Devices, groups and domains are all keyed by their own code in the same dictionary,
-            // so one lookup serves all three kinds. Any other item type is ignored.
+            // Devices and groups are keyed by their own code, domains by "0#" plus their code, in
+            // the same dictionary. Any other item type is ignored.
             if (sourceItem is DeviceTreeItemBaseViewModel)
             {
                 DeviceTreeItemBaseViewModel deviceItem = sourceItem as DeviceTreeItemBaseViewModel;
@@ -81,9 +75,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             else if (sourceItem is DomainTreeItem)
             {
                 DomainTreeItem domainItem = sourceItem as DomainTreeItem;
-                if (DeviceCodeShareItemsDict.ContainsKey(domainItem.Entity.DomainCode))
+                if (DeviceCodeShareItemsDict.ContainsKey("0#" + domainItem.Entity.DomainCode))
                 {
-                    var shareItem = DeviceCodeShareItemsDict[domainItem.Entity.DomainCode];
+                    var shareItem = DeviceCodeShareItemsDict["0#" + domainItem.Entity.DomainCode];
                     if (ZoomToItemInShareTree != null)
                     {
                         ZoomToItemInShareTree(shareItem);

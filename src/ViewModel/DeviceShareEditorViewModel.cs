@@ -14,21 +14,14 @@ using JALLATIX.EIVS.CoreService.Utils;
 using DevExpress.Xpf.Grid;
 using System.Threading.Tasks;
 using JALLATIX.CU.DeviceShare.UI;
-using JALLATIX.CommObject;
-using JALLATIX.CU.Common.Controls;
-using JALLATIX.CU.CommonBusiness.Common.ModuleRegister;
 using JALLATIX.CU.Entity.DTO;
 using System.Windows.Controls;
 using JALLATIX.EIVS.CoreService.Extensions;
 using JALLATIX.CU.Entity.Enums;
-using JALLATIX.CU.Common.Controls.DeviceTreeView;
-using JALLATIX.CU.ComponentAdapter;
 using JALLATIX.CU.DeviceShare.ViewModel.DeviceShare;
-using JALLATIX.CU.CommonBusiness.Upgrade;
 using System.Timers;
 using JALLATIX.CU.DeviceShareBusiness;
 using System.Collections;
-using JALLATIX.CU.DeviceShareBusiness.Common;
 
 
 namespace JALLATIX.CU.DeviceShare.ViewModel
@@ -50,23 +43,6 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         public Action<ShareDevTreeItemViewModel> ZoomToItemInShareTree;
 
         public Action<List<TreeItemBase>> SelectSourceItems { get; set; }
-
-        #region Share Items
-
-        private List<ShareDevTreeItemViewModel> SharedItemList { get; set; }
-
-        public Dictionary<string, ShareDevTreeItemViewModel> DeviceCodeShareItemsDict { get; set; }
-        /// <summary>
-        /// 全设备共享列表。
-        /// </summary>
-        private Dictionary<string, ShareDevTreeItemViewModel> ShareItemDict { get; set; }
-        #endregion
-
-        #region 共享是否显示摄像机
-
-        public List<DevEnum> ShowDevTypes { get; set; }
-        public bool IsLoading { get; set; }
-        #endregion
 
         public new DeviceTreeViewModel SourceTree { get; set; }
         public List<TreeItemViewModelBase> SourceSelectedRows
@@ -310,7 +286,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             // is not run again while the parent collections change. Grouping by Parent lets each
             // parent remove its offline devices in one batch.
             var offLineDevices =
-                this.SourceTree.DevcieItemList.Where(p => !(p as CameraTreeItemViewModel).IsOnline).GroupBy(p => p.Parent, p => p).ToList();
+                this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnline == false).GroupBy(p => p.Parent, p => p).ToList();
             StartDataUpdate(() =>
             {
 
@@ -329,7 +305,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             // finds them again here. Each parent gets them back in SourceOrderComparer order, not
             // at the end of its list.
             var offLineDevices =
-this.SourceTree.DevcieItemList.Where(p => !(p as CameraTreeItemViewModel).IsOnline).GroupBy(p => p.Parent, p => p).ToList();
+this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnline == false).GroupBy(p => p.Parent, p => p).ToList();
             StartDataUpdate(() =>
             {
                 offLineDevices.ForEach(p =>

@@ -375,16 +375,15 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         private void Subscribe()
         {
             var list = new List<CatalogSubscribeEntity>();
-            // A fully checked domain is sent as a single entry keyed by its ExDomainCode, and its
-            // children are skipped. Note that this key differs from the "code#loginDomain" form
-            // GetLocalCode uses, so AddSubscribe records a code that IsSubscribed may not match.
+            // A fully checked domain is sent as a single entry keyed by its local code
+            // ("code#loginDomain", as GetLocalCode builds it), and its children are skipped.
             foreach (var domainItem in RootDataSource.OfType<ExDomainTreeItemViewModel>())
             {
                 if (domainItem.IsChecked == true)
                 {
                     var catalog1 = new CatalogSubscribeEntity
                     {
-                        LocalDevCode = domainItem.Entity.ExDomainCode,
+                        LocalDevCode = GetLocalCode(domainItem),
                         Direct = DirectEnum.RESOURCE,
                         StartTime = string.Empty,
                         EndTime = string.Empty
@@ -463,7 +462,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
 
         /// <summary>
         /// Mirrors Subscribe, but the entries are flagged IsCancel and no times are set. A checked
-        /// domain is likewise sent once under ExDomainCode.
+        /// domain is likewise sent once under its local code.
         /// </summary>
         private void CancelSubscribe()
         {
@@ -474,7 +473,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 {
                     var catalog1 = new CatalogSubscribeEntity
                     {
-                        LocalDevCode = domainItem.Entity.ExDomainCode,
+                        LocalDevCode = GetLocalCode(domainItem),
                         Direct = DirectEnum.RESOURCE,
                         IsCancel = true
                     };

@@ -13,7 +13,8 @@ namespace DevExpress.Xpf.Grid
         // One node per root item.
         public IEnumerable<TreeListNode> Nodes
         {
-            get { return TreeListNode.Create(this); }
+            // The view models read the nodes on worker threads as well.
+            get { return Dispatcher.CheckAccess() ? TreeListNode.Create(this) : Dispatcher.Invoke(() => TreeListNode.Create(this)); }
         }
     }
 
@@ -29,6 +30,11 @@ namespace DevExpress.Xpf.Grid
         }
 
         public object Content { get; private set; }
+
+        internal System.Windows.Threading.Dispatcher Dispatcher
+        {
+            get { return _container == null ? null : _container.Dispatcher; }
+        }
 
         public IEnumerable<TreeListNode> Nodes
         {
@@ -84,6 +90,11 @@ namespace JALLATIX.CU.Common.Utils
         // Shows the expand button only on nodes that have children, for the node and its generated descendants.
         public static void ProcessNodeExpandButtonVisible(TreeListNode node)
         {
+            if (node.Dispatcher != null && !node.Dispatcher.CheckAccess())
+            {
+                node.Dispatcher.Invoke(() => ProcessNodeExpandButtonVisible(node));
+                return;
+            }
             List<TreeListNode> children = node.Nodes.ToList();
             node.IsExpandButtonVisible = children.Count > 0;
             foreach (TreeListNode child in children)

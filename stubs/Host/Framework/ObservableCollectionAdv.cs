@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using JALLATIX.EIVS.CoreService.Utils;
 
 namespace JALLATIX.CU.Common.ViewModel
 {
@@ -11,10 +13,29 @@ namespace JALLATIX.CU.Common.ViewModel
     {
         public ObservableCollectionAdv()
         {
+            Synchronize();
         }
 
         public ObservableCollectionAdv(IEnumerable<T> items) : base(items)
         {
+            Synchronize();
+        }
+
+        // The view models change bound collections on worker threads: while a WPF application runs, its views
+        // take such changes (the registration is queued on the UI thread, before any later binding).
+        private void Synchronize()
+        {
+            if (WpfHost.IsRunning())
+            {
+                EnableSynchronization();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EnableSynchronization()
+        {
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                System.Windows.Data.BindingOperations.EnableCollectionSynchronization(this, new object())));
         }
 
         // notify: one Add event per item; otherwise the items are added quietly and one Reset follows.

@@ -299,11 +299,17 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             hiddenProviders.Clear();
             helper.GetUnSharedDeviceIDs(SourceTree.DataSource);
             DeviceTreeViewModel.LoadDataSource(true);
+            // A lazy-loaded tree loads the device types that the boxes show.
+            if (SourceTree.IsLazyLoad)
+            {
+                SourceTree.IVSDeviceTypeList = GetIVSDeviceTypeList();
+            }
 
-            SourceTree.Reload();
-            // Share info for the selected domain is loaded after the tree reload.
+            // Share info for the selected domain is loaded before the tree reload, whose
+            // handlers use it.
             LoadShareInfo(SelectedExDomainItem);
             IsShareOffLineDev = true;
+            SourceTree.Reload();
         }
 
         private bool CanCancelShare(object obj)

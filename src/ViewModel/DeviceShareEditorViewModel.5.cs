@@ -276,6 +276,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                             HideUnsharedDevices();
                         }
                         this.LoadShareInfo(SelectedExDomainItem);
+                        IsLoading = false;
                     });
                 }
             }

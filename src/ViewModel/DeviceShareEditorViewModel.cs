@@ -503,7 +503,18 @@ this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnli
             {
                 return;
             }
-            dlg.ParentID = this.GetParentID(ShareFocusedRow);
+            TreeItemBase parentItem;
+            // When a device row has focus, the new group is added next to it under the
+            // device's parent. Otherwise the focused row itself becomes the parent.
+            if (share != null && share.Entity.IsDevice)
+            {
+                parentItem = currentItem.Parent;
+            }
+            else
+            {
+                parentItem = currentItem;
+            }
+            dlg.ParentID = this.GetParentID(parentItem);
             dlg.Business = deviceShareBusiness;
             dlg.ShareIDs = helper.ShareIDs;
             dlg.ExDomainCode = SelectedExDomainItem.Entity.ExDomainCode;
@@ -523,17 +534,6 @@ this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnli
                     return;
                 }
                 helper.AddDeviceID(dlg.DeviceID);
-                TreeItemBase parentItem;
-                // When a device row has focus, the new group is added next to it under the
-                // device's parent. Otherwise the focused row itself becomes the parent.
-                if (share != null && share.Entity.IsDevice)
-                {
-                    parentItem = currentItem.Parent;
-                }
-                else
-                {
-                    parentItem = currentItem;
-                }
                 var newItem = new ShareDevTreeItemViewModel(dlg.ShareEntity);
                 newItem.Parent = parentItem;
                 // The item is inserted in ShareItemCompare order, not at the end of the children.

@@ -83,7 +83,10 @@ namespace JALLATIX.CU.DeviceShare.Tests
         [Fact]
         public void EntryFieldsFollowTheirRules()
         {
-            Assert.False(NewAddGroup("3403000000", "Front<Desk", "34030000001310000099").OKCommand.CanExecute(null));
+            var badName = NewAddGroup("3403000000", "Front<Desk", "34030000001310000099");
+            Assert.False(badName.OKCommand.CanExecute(null));
+            Assert.True(badName.IsErrorInPage());
+            Assert.Equal("Enter 1 to 40 characters without special characters.", MessageBoxDialog.LastMessage);
             Assert.False(NewAddGroup("3403000000", "Front Desk", "12345").OKCommand.CanExecute(null));
             Assert.True(NewAddGroup("3403000000", "Front Desk", "34030000001310000099").OKCommand.CanExecute(null));
 

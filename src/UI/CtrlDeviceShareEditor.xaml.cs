@@ -22,7 +22,6 @@ namespace JALLATIX.CU.DeviceShare.UI
     public partial class CtrlDeviceShareEditor : UserControl
     {
         private readonly DeviceShareEditorViewModel viewModel;
-        private TreeItemBase sourceSelected;
         private TreeItemBase shareSelected;
 
         public CtrlDeviceShareEditor()
@@ -31,8 +30,8 @@ namespace JALLATIX.CU.DeviceShare.UI
             viewModel = new DeviceShareEditorViewModel
             {
                 CtrlDeviceShareEditor = this,
-                GetSourceSelectedRows = () => ToList(sourceSelected),
-                GetShareSelectedRows = () => ToList(shareSelected),
+                GetSourceSelectedRows = () => sourceView.SelectedRows.OfType<TreeItemBase>().ToList(),
+                GetShareSelectedRows = () => shareView.SelectedRows.OfType<TreeItemBase>().ToList(),
                 GetShareSelectedRow = () => ToList(shareSelected),
                 ZoomToItemInSourceTree = item => OnUi(() => SelectItem(sourceView, item)),
                 ZoomToItemInShareTree = item => OnUi(() => SelectItem(shareView, item)),
@@ -114,11 +113,6 @@ namespace JALLATIX.CU.DeviceShare.UI
                 }
             }
             return container;
-        }
-
-        private void OnSourceSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
-        {
-            sourceSelected = e.NewValue as TreeItemBase;
         }
 
         private void OnShareSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

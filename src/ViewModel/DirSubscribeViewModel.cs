@@ -86,9 +86,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 try
                 {
-                    // Local codes come back from the server as stored. ExDomain entries therefore
-                    // match only if the server keeps the same "code#loginDomain" form that
-                    // GetLocalCode builds.
+                    // Local codes come back from the server as stored. Every save sends ExDomain
+                    // entries in the "code#loginDomain" form that GetLocalCode builds, so they
+                    // match here.
                     devShareOutBusiness.GetCatalogSubscribeList(n.ExDomainCode)
                         .ForEach(p => AddSubscribe(p.LocalDevCode));
                 }

@@ -4,12 +4,99 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
 using DevExpress.Xpf.Grid;
 
 namespace DevExpress.Xpf.Grid
 {
     public class TreeListView : TreeView
     {
+        private static readonly Brush SelectedRowBrush = new SolidColorBrush(Color.FromRgb(0xCC, 0xE8, 0xFF));
+
+        private readonly List<TreeViewItem> selectedRows = new List<TreeViewItem>();
+        private bool isTogglingRow;
+
+        public TreeListView()
+        {
+            // A click selects its row alone; Ctrl+click adds the row to or takes it out of the selection.
+            AddHandler(PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(OnRowMouseDown));
+            AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler((s, e) => SetSelection((TreeViewItem)e.OriginalSource)));
+            AddHandler(TreeViewItem.UnselectedEvent, new RoutedEventHandler((s, e) => SetSelection(null)));
+        }
+
+        // The data items of the selected rows that are still in the tree, in the order they were selected.
+        public List<object> SelectedRows
+        {
+            get { return Dispatcher.CheckAccess() ? GetSelectedItems() : Dispatcher.Invoke(() => GetSelectedItems()); }
+        }
+
+        private List<object> GetSelectedItems()
+        {
+            List<object> items = new List<object>();
+            foreach (TreeViewItem row in selectedRows)
+            {
+                ItemsControl owner = ItemsControlFromItemContainer(row);
+                object item = owner == null ? DependencyProperty.UnsetValue : owner.ItemContainerGenerator.ItemFromContainer(row);
+                if (item != DependencyProperty.UnsetValue)
+                {
+                    items.Add(item);
+                }
+            }
+            return items;
+        }
+
+        private void OnRowMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            DependencyObject source = e.OriginalSource as DependencyObject;
+            while (source != null && !(source is TreeViewItem))
+            {
+                if (source is ToggleButton || source is TextBox)
+                {
+                    return;
+                }
+                source = VisualTreeHelper.GetParent(source);
+            }
+            TreeViewItem row = source as TreeViewItem;
+            if (row == null)
+            {
+                return;
+            }
+            if ((Keyboard.Modifiers & ModifierKeys.Control) == 0)
+            {
+                SetSelection(row);
+                return;
+            }
+            e.Handled = true;
+            if (!selectedRows.Remove(row))
+            {
+                selectedRows.Add(row);
+                row.Background = SelectedRowBrush;
+            }
+            else
+            {
+                row.ClearValue(BackgroundProperty);
+                isTogglingRow = true;
+                row.IsSelected = false;
+                isTogglingRow = false;
+            }
+        }
+
+        private void SetSelection(TreeViewItem row)
+        {
+            if (isTogglingRow)
+            {
+                return;
+            }
+            selectedRows.ForEach(p => p.ClearValue(BackgroundProperty));
+            selectedRows.Clear();
+            if (row != null)
+            {
+                selectedRows.Add(row);
+                row.Background = SelectedRowBrush;
+            }
+        }
+
         // One node per root item.
         public IEnumerable<TreeListNode> Nodes
         {
@@ -18,18 +105,15 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
-    // A row: its data item and, once WPF has generated it, its TreeViewItem.
+    // A row: once WPF has generated it, its TreeViewItem.
     public class TreeListNode
     {
         private readonly TreeViewItem _container;
 
-        private TreeListNode(object content, TreeViewItem container)
+        private TreeListNode(TreeViewItem container)
         {
-            Content = content;
             _container = container;
         }
-
-        public object Content { get; private set; }
 
         internal System.Windows.Threading.Dispatcher Dispatcher
         {
@@ -39,18 +123,6 @@ namespace DevExpress.Xpf.Grid
         public IEnumerable<TreeListNode> Nodes
         {
             get { return _container == null ? Enumerable.Empty<TreeListNode>() : Create(_container); }
-        }
-
-        public bool IsExpanded
-        {
-            get { return _container != null && _container.IsExpanded; }
-            set
-            {
-                if (_container != null)
-                {
-                    _container.IsExpanded = value;
-                }
-            }
         }
 
         // The row's expander button (part "Expander" of the TreeViewItem template).
@@ -78,7 +150,7 @@ namespace DevExpress.Xpf.Grid
 
         internal static IEnumerable<TreeListNode> Create(ItemsControl owner)
         {
-            return owner.Items.Cast<object>().Select(p => new TreeListNode(p, owner.ItemContainerGenerator.ContainerFromItem(p) as TreeViewItem)).ToList();
+            return owner.Items.Cast<object>().Select(p => new TreeListNode(owner.ItemContainerGenerator.ContainerFromItem(p) as TreeViewItem)).ToList();
         }
     }
 }

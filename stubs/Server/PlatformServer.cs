@@ -51,7 +51,6 @@ namespace JALLATIX.EIVS.Service.Proxy
         private static List<DeviceGroupEntity> groups;
         private static List<DeviceEntity> devices;
         private static List<Peer> peers;
-        private static List<string> operationLogs;
 
         private static string DataFile
         {
@@ -67,12 +66,6 @@ namespace JALLATIX.EIVS.Service.Proxy
             }
         }
 
-        /// <summary>The operation log entries recorded since the last load, as "code detail".</summary>
-        public static List<string> OperationLogs
-        {
-            get { return Request(() => operationLogs.ToList()); }
-        }
-
         internal static string GetLoginDomainCode()
         {
             return Request(() => loginDomainCode);
@@ -82,20 +75,14 @@ namespace JALLATIX.EIVS.Service.Proxy
         {
             return Request(() => new ConfigInfoEntity
             {
-                ModuleName = module,
                 ConfigList = configs.Where(p => (string)p.Attribute("Name") == name && (string)p.Attribute("Module") == module)
-                    .Select(p => new ConfigItemEntity { ConfigName = name, ConfigValue = (string)p.Attribute("Value") }).ToList()
+                    .Select(p => new ConfigItemEntity { ConfigValue = (string)p.Attribute("Value") }).ToList()
             });
         }
 
         internal static void AddOperationLog(string code, string detail)
         {
-            Request(() =>
-            {
-                operationLogs.Add((code + " " + detail).Trim());
-                LogService.InfoFormatted("Operation log {0}: {1}", code, detail);
-                return 0;
-            });
+            LogService.InfoFormatted("Operation log {0}: {1}", code, detail);
         }
 
         internal static List<DomainEntity> GetDomains()
@@ -114,7 +101,7 @@ namespace JALLATIX.EIVS.Service.Proxy
             return Request(() => devices.Where(p => p.DeviceType == Kind(deviceType)).Select(Copy).ToList());
         }
 
-        /// <summary>Devices of the given kinds matching every query field (DevName only), one page of the result.</summary>
+        /// <summary>Devices of the given kinds whose name contains every query field's value (DevName only), one page of the result.</summary>
         internal static List<DeviceEntity> QueryDevices(DevSearchParamEntity param, List<IVSDeviceType> deviceTypes)
         {
             return Request(() =>
@@ -128,9 +115,7 @@ namespace JALLATIX.EIVS.Service.Proxy
                 var found = devices.Where(d => kinds.Contains(d.DeviceType)
                     && (string.IsNullOrEmpty(param.DomainCode) || d.DomainCode == param.DomainCode)
                     && (string.IsNullOrEmpty(param.GroupID) || d.GroupCode == param.GroupID + "#" + d.DomainCode)
-                    && fields.All(f => f.QueryType == QueryType.FuzzyQuery
-                        ? d.DevName.IndexOf(f.Value ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0
-                        : string.Equals(d.DevName, f.Value, StringComparison.OrdinalIgnoreCase)));
+                    && fields.All(f => d.DevName.IndexOf(f.Value ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0));
                 if (param.PageInfo != null)
                 {
                     int from = Math.Max(param.PageInfo.FromIndex, 1);
@@ -242,8 +227,8 @@ namespace JALLATIX.EIVS.Service.Proxy
         }
 
         /// <summary>
-        /// What the peer shares here: the entries under parentCode ("{exDomainCode}#0" for the root entries, null for
-        /// all), each with the validity period of its subscription.
+        /// What the peer shares here: the entries under parentCode ("{exDomainCode}#0" for the root entries), each with
+        /// the validity period of its subscription.
         /// </summary>
         internal static List<ShareDevEntity> GetShareIn(string exDomainCode, string parentCode, List<DevEnum> devTypes)
         {
@@ -251,7 +236,7 @@ namespace JALLATIX.EIVS.Service.Proxy
             {
                 var peer = FindPeer(exDomainCode);
                 string parentID = parentCode == exDomainCode + "#0" ? string.Empty : parentCode;
-                return peer.ShareIn.Where(p => (parentID == null || p.ParentID == parentID) && Passes(p, devTypes)).Select(p =>
+                return peer.ShareIn.Where(p => p.ParentID == parentID && Passes(p, devTypes)).Select(p =>
                 {
                     var item = Copy(p);
                     var subscription = peer.Subscriptions.FirstOrDefault(s => s.LocalDevCode == p.OriginDevCode);
@@ -536,7 +521,6 @@ namespace JALLATIX.EIVS.Service.Proxy
             devices = new List<DeviceEntity>();
             root.Elements("Domain").ToList().ForEach(p => LoadDomain(p, string.Empty));
             peers = root.Elements("ExDomain").Select(LoadPeer).ToList();
-            operationLogs = new List<string>();
         }
 
         private static void LoadDomain(XElement element, string parentCode)

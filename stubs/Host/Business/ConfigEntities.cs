@@ -5,15 +5,11 @@ namespace JALLATIX.CU.CommonBusiness.Config
 {
     public class ConfigItemEntity
     {
-        public string ConfigName { get; set; }
-
         public string ConfigValue { get; set; }
     }
 
     public class ConfigInfoEntity
     {
-        public string ModuleName { get; set; }
-
         public List<ConfigItemEntity> ConfigList { get; set; }
     }
 }

@@ -18,12 +18,10 @@ namespace JALLATIX.CU.CommonBusiness.Device
             return PlatformServer.GetExDomains();
         }
 
-        /// <summary>ExDomain and OtherToLocal: the catalogue shared to the peer; Subscribe: the whole catalogue the peer shares here.</summary>
+        /// <summary>The catalogue shared to the peer (direct: ExDomain or OtherToLocal).</summary>
         public List<ShareDevEntity> GetShareCataLogList(string exDomainCode, DevShareDirectType direct, List<DevEnum> devTypes, CancelableHook hook)
         {
-            return Load(hook, () => direct == DevShareDirectType.Subscribe
-                ? PlatformServer.GetShareIn(exDomainCode, null, devTypes)
-                : PlatformServer.GetShareOut(exDomainCode, devTypes));
+            return Load(hook, () => PlatformServer.GetShareOut(exDomainCode, devTypes));
         }
 
         /// <summary>Returns the entries that failed; see PlatformServer.SaveShareCatalog.</summary>

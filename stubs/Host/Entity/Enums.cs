@@ -77,7 +77,6 @@ namespace JALLATIX.CU.Entity.Enums
 
     public enum QueryType
     {
-        ExactQuery,
         FuzzyQuery
     }
 }

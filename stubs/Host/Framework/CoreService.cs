@@ -11,10 +11,6 @@ namespace JALLATIX.EIVS.CoreService.Exceptions
 {
     public class IVSException : Exception
     {
-        public IVSException(int resultCode) : this(resultCode, resultCode.ToString())
-        {
-        }
-
         public IVSException(int resultCode, string key)
         {
             ResultCode = resultCode;
@@ -27,7 +23,7 @@ namespace JALLATIX.EIVS.CoreService.Exceptions
 
         public override string Message
         {
-            get { return ResourcesService.FindLanguageResource(Key); }
+            get { return string.Format(ResourcesService.FindLanguageResource(Key), ResultCode); }
         }
     }
 }
@@ -38,7 +34,7 @@ namespace JALLATIX.EIVS.CoreService
     {
         private static readonly object Sync = new object();
 
-        public static string LogFile { get; set; } = Path.Combine(Path.GetTempPath(), "JALLATIX.CU.DeviceShare.log");
+        public static string LogFile { get; } = Path.Combine(Path.GetTempPath(), "JALLATIX.CU.DeviceShare.log");
 
         public static void Error(Exception ex)
         {
@@ -48,11 +44,6 @@ namespace JALLATIX.EIVS.CoreService
         public static void Error(string message)
         {
             Write("ERROR", message);
-        }
-
-        public static void Info(string message)
-        {
-            Write("INFO", message);
         }
 
         public static void InfoFormatted(string format, params object[] args)

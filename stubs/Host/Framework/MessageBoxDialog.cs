@@ -8,12 +8,10 @@ using JALLATIX.EIVS.CoreService.Utils;
 namespace JALLATIX.CU.Common.Utils
 {
     // WPF message boxes while a WPF application runs; otherwise the text is only kept in LastMessage and a
-    // question answers QuestionAnswer.
+    // question answers no.
     public static class MessageBoxDialog
     {
         public static string LastMessage { get; set; }
-
-        public static bool QuestionAnswer { get; set; }
 
         public static void ShowMessage(string message, string title)
         {
@@ -59,7 +57,7 @@ namespace JALLATIX.CU.Common.Utils
         private static bool Ask(string message, string title, bool okCancel)
         {
             LastMessage = message;
-            return WpfHost.IsRunning() ? AskBox(message, title, okCancel) : QuestionAnswer;
+            return WpfHost.IsRunning() && AskBox(message, title, okCancel);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -111,10 +111,18 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
             }
         }
 
+        /// <summary>Brings the loaded devices up to date from the server (their online state); the rows stay as they are.</summary>
         public void Refresh()
         {
-            LoadDataSource(true);
-            Reload();
+            foreach (DeviceTreeDataProvider provider in DataProviders.Values.ToList())
+            {
+                IVSDeviceType deviceType = provider.DeviceType == IVSDeviceType.Camera ? ShowDeviceType : provider.DeviceType;
+                Dictionary<string, DeviceEntity> devices = business.GetDeviceList(deviceType, hook).ToDictionary(p => p.DeviceCode);
+                foreach (DeviceTreeItemBaseViewModel item in provider.Items.Where(p => devices.ContainsKey(p.Code)))
+                {
+                    item.DeviceEntity.IsOnline = devices[item.Code].IsOnline;
+                }
+            }
         }
 
         /// <summary>Loads one device type from the server, shows its items under their groups and registers its provider.</summary>
@@ -147,7 +155,7 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
             DataProviders.Remove(provider.DeviceType);
         }
 
-        /// <summary>Server-side name search: until the next build the tree shows only the matching devices and their ancestors.</summary>
+        /// <summary>Server-side name search over the whole tree: until the next build the tree shows only the matching devices and their ancestors.</summary>
         public void QuerySubDevInGreatNet(DevSearchParamEntity param, List<IVSDeviceType> deviceTypes)
         {
             HashSet<string> codes = new HashSet<string>(business.QueryDevices(param, deviceTypes).Select(p => p.DeviceCode));
@@ -158,12 +166,11 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
                 {
                 }
             }
-            StartDataUpdate(() =>
+            // Rows are hidden, not removed, so the next search and a refresh see the whole tree.
+            foreach (TreeItemBase item in SystemUtils.GetChilrenRecursion(DataSource, p => p.Children, null).Concat(DevcieItemList))
             {
-                Prune(DataSource, keep);
-                RootDataSource.Clear();
-                RootDataSource.AddRange(DataSource.Where(keep.Contains));
-            });
+                item.IsVisible = keep.Contains(item);
+            }
         }
 
         /// <summary>Stops running loads and empties the tree.</summary>
@@ -263,15 +270,6 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
         private static bool HasDevice(TreeItemBase item)
         {
             return item is DeviceTreeItemBaseViewModel || item.Children.Any(HasDevice);
-        }
-
-        private static void Prune(IEnumerable<TreeItemBase> items, HashSet<TreeItemBase> keep)
-        {
-            foreach (TreeItemBase item in items)
-            {
-                item.Children.RemoveList(item.Children.Where(p => !keep.Contains(p)).ToList());
-                Prune(item.Children, keep);
-            }
         }
 
         /// <summary>Groups first, then the other items, each by name.</summary>

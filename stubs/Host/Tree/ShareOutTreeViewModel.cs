@@ -13,20 +13,16 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
     {
         private readonly DevShareBusiness business = new DevShareBusiness();
         private readonly CancelableHook hook = new CancelableHook();
-        private readonly DevShareDirectType direct;
         private readonly List<DevEnum> devTypes;
-        private readonly bool isLazyLoad;
         private readonly bool showHiddenDomains;
 
         /// <summary>
-        /// direct: the direction whose catalogues are read; devTypes: the kinds shown; isLazyLoad: a peer's catalogue
-        /// loads level by level as nodes expand (otherwise whole at LoadInfo); showHiddenDomains: SCP peers are shown too.
+        /// The catalogues that peers share here (direct: Subscribe), loaded level by level as nodes expand (isLazyLoad:
+        /// true); devTypes: the kinds shown; showHiddenDomains: SCP peers are shown too.
         /// </summary>
         public ShareOutTreeViewModel(DevShareDirectType direct, List<DevEnum> devTypes, bool isLazyLoad, bool showHiddenDomains)
         {
-            this.direct = direct;
             this.devTypes = devTypes;
-            this.isLazyLoad = isLazyLoad;
             this.showHiddenDomains = showHiddenDomains;
             ExDomainList = new List<ExDomainEntity>();
         }
@@ -48,12 +44,7 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
         public override void LoadInfo()
         {
             ExDomainList = business.GetExDomainList().Where(p => showHiddenDomains || p.ProtocolType != ProtocoleEnum.SCP).ToList();
-            List<ExDomainTreeItemViewModel> roots = ExDomainList.Select(p => new ExDomainTreeItemViewModel(p)).ToList();
-            if (!isLazyLoad)
-            {
-                roots.ForEach(LoadWhole);
-            }
-            RootDataSource = new ObservableCollectionAdv<TreeItemBase>(roots);
+            RootDataSource = new ObservableCollectionAdv<TreeItemBase>(ExDomainList.Select(p => new ExDomainTreeItemViewModel(p)));
             EventHandler handler = TreeLoaded;
             if (handler != null)
             {
@@ -76,19 +67,6 @@ namespace JALLATIX.CU.Common.ViewModel.DeviceTree
         public void LoadDevInfoEx(string exDomainCode, string domainCode, out List<ShareDevEntity> list, string code)
         {
             LoadDevInfo(exDomainCode, domainCode, out list, code);
-        }
-
-        private void LoadWhole(ExDomainTreeItemViewModel root)
-        {
-            List<ShareDevTreeItemViewModel> items = business.GetShareCataLogList(root.Code, direct, devTypes, hook)
-                .Select(p => new ShareDevTreeItemViewModel(p)).ToList();
-            Dictionary<string, ShareDevTreeItemViewModel> byCode = items.ToDictionary(p => p.Code);
-            foreach (ShareDevTreeItemViewModel item in items)
-            {
-                ShareDevTreeItemViewModel parent;
-                item.Parent = byCode.TryGetValue(item.Entity.ParentID, out parent) ? parent : (TreeItemBase)root;
-                item.Parent.Children.Add(item);
-            }
         }
     }
 }

@@ -10,6 +10,7 @@ namespace JALLATIX.CU.Common.ViewModel
         {
             Children = new ObservableCollectionAdv<TreeItemBase>();
             IsChecked = false;
+            IsVisible = true;
         }
 
         public TreeItemBase Parent { get; set; }
@@ -32,9 +33,22 @@ namespace JALLATIX.CU.Common.ViewModel
             set { Set(() => IsExpanded, value); }
         }
 
+        /// <summary>False while a search leaves the row out.</summary>
+        public bool IsVisible
+        {
+            get { return Get(() => IsVisible); }
+            set { Set(() => IsVisible, value); }
+        }
+
         public void NotifyChecked()
         {
             NotifyPropertyChanged(() => IsChecked);
+        }
+
+        // A list without a template shows an item by its text.
+        public override string ToString()
+        {
+            return DisplayText;
         }
     }
 }

@@ -27,9 +27,6 @@ namespace JALLATIX.CU.Common.ViewModel
             protected set { Set(() => RootDataSource, value); }
         }
 
-        /// <summary>The tree this one takes its items from, if any.</summary>
-        public TreeViewModelBase SourceTree { get; set; }
-
         public abstract void LoadInfo();
 
         /// <summary>Runs a change of the tree between BeginDataUpdate and EndDataUpdate (on the UI thread when one runs).</summary>

@@ -82,9 +82,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 null,
                 p =>
                 {
-                    // Each item overwrites the previous result, so only the error from the last
-                    // item visited reaches the message box and earlier failures are lost.
-                    exception = SetItemNetworkSourceInShare(p, sourceType);
+                    // A later success keeps an earlier failure, so the last error reaches the
+                    // message box.
+                    exception = SetItemNetworkSourceInShare(p, sourceType) ?? exception;
                 });
                 if(exception != null)
                 {
@@ -458,7 +458,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             StartDataUpdate(() => { 
                     alarmDevices.ForEach(p =>
                     {
-                        p.Key.Children.RemoveList(p);// 将报警设备从树中隐藏
+                        (p.Key != null ? p.Key.Children : this.SelectedExDomainItem.Children).RemoveList(p);// 将报警设备从树中隐藏
                         // 去掉被遮挡住的选中状态
                         p.ForEach(share => {
                             // Removed nodes are unchecked so a hidden node cannot stay selected

@@ -213,7 +213,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 () => cameraShares.ForEach(
                     p =>
                         {
-                            p.Key.Children.RemoveList(p);
+                            (p.Key != null ? p.Key.Children : this.SelectedExDomainItem.Children).RemoveList(p);
                             // Hidden shares are unchecked, so a later share action doesn't count
                             // cameras that are no longer visible.
                             p.ForEach(share => share.IsChecked = false);

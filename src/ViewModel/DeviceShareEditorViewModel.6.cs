@@ -377,9 +377,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         {
             var comparerA = a as DeviceGroupItem;
             var comparerB = b as DeviceGroupItem;
-            // Groups come before all other items, and non-group items are ordered by ordinal
-            // display text.
-            if (comparerA == null && comparerB == null)
+            // Groups come before all other items, and items of the same kind are ordered by
+            // ordinal display text.
+            if ((comparerA == null) == (comparerB == null))
             {
                 return String.CompareOrdinal(a.DisplayText, b.DisplayText);
             }

@@ -374,6 +374,11 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 MessageBoxDialog.ShowIVSException(ex, null);
             }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                // A file held by another program or not writable is reported, not thrown.
+                MessageBoxDialog.ShowError(ex.Message);
+            }
         }
 
         public List<string> GetDeviceText(List<TreeItemBase> shareRows)

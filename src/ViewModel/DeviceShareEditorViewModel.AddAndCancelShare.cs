@@ -50,7 +50,6 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             }
 
             var selectedCamerasItems = deleteItems.Where(p => p.Entity.IsDevice == false).ToHashSet();
-            var selectedDevicesItems = deleteItems.Where(p => p.Entity.IsDevice == true).ToHashSet();
 
             DevShareParamEntity devShareParam = new DevShareParamEntity();
             devShareParam.DomainCode = this.SelectedExDomainItem.Entity.ExDomainCode;

@@ -162,7 +162,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 if (errorList.Count > 0)
                 {
                     errorList.ForEach(p => { p.DevErrorCodeDes = string.Format(ResourcesService.FindLanguageResource(p.DevErrorCode), p.DevErrorCode); });
-                    DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                    Application.Current.Dispatcher.CheckAndInvoke(() =>
                     {
                         WinDeviceShareResult win = new WinDeviceShareResult(SelectedExDomainItem.Entity, errorList, SharingSourceItems);
                         win.ShowDialog();
@@ -285,7 +285,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                     // The whole save loop runs through the application dispatcher, so every
                     // SaveShareCataLog call executes on the UI thread, and errorList is complete
                     // before the count check below.
-                    DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                    Application.Current.Dispatcher.CheckAndInvoke(() =>
                     {
                         foreach (var item in updateList)
                         {
@@ -302,7 +302,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                     if (errorList.Count > 0)
                     {
                         errorList.ForEach(p => { p.DevErrorCodeDes = string.Format(ResourcesService.FindLanguageResource(p.DevErrorCode), p.DevErrorCode); });
-                        DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                        Application.Current.Dispatcher.CheckAndInvoke(() =>
                         {
                             WinDeviceShareResult win = new WinDeviceShareResult(SelectedExDomainItem.Entity, errorList, SharingSourceItems);
                             win.ShowDialog();
@@ -319,7 +319,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 catch (IVSException ex)
                 {
                     LogService.Error(ex);
-                    DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                    Application.Current.Dispatcher.CheckAndInvoke(() =>
                     {
                         MessageBoxDialog.ShowIVSException(ex, null);
                     });

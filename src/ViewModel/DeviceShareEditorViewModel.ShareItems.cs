@@ -62,7 +62,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 // The save still runs even when the list is empty.
                 if (list.Count == 0)
                 {
-                    DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () => { IsLoading = false; });
+                    Application.Current.Dispatcher.CheckAndInvoke(() => { IsLoading = false; });
                 }
 
                 // Items are saved in the opposite order to the one in which ConvertToShareItems
@@ -163,7 +163,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
 
                     // The dialog and the IsLoading change are made on the UI thread, because this
                     // method may run elsewhere.
-                    DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                    Application.Current.Dispatcher.CheckAndInvoke(() =>
                     {
                         IsLoading = false;
 
@@ -171,7 +171,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                         DeviceShareErrorView sharedView = new DeviceShareErrorView();
                         sharedView.errorInfoGrid.ItemsSource = errorList;
 
-                        MessageBoxResult result = MessageBoxHelper.ShowIVSWarning(this.GetLanguageViewModelStr("Error4"), null, sharedView);
+                        MessageBoxHelper.ShowIVSWarning(this.GetLanguageViewModelStr("Error4"), null, sharedView);
                     });
                 }
             }
@@ -179,7 +179,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 // Known service errors are shown to the user by their resource key. Anything else
                 // is only logged.
-                DispatcherExtention.CheckAndInvoke(Application.Current.Dispatcher, () =>
+                Application.Current.Dispatcher.CheckAndInvoke(() =>
                 {
                     IsLoading = false;
                     MessageBoxHelper.ShowError(ex.Key);

@@ -38,9 +38,8 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 // refresh until the loop ends.
                 System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
-                    List<ShareDevEntity> needSharedEntities = new List<ShareDevEntity>();
                     List<DevEnum> shareTypes = helper.GetShareDevTypes();//获取了分享类型后
-                    needSharedEntities = SharedItemList.Select(p => p.Entity).ToList();
+                    List<ShareDevEntity> needSharedEntities = SharedItemList.Select(p => p.Entity).ToList();
                     // The source dictionary is rebuilt before the save loop so that the result
                     // window can find the tree items behind failed codes.
                     RefreshSourceItemsDict();
@@ -49,8 +48,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                         string ivs8aDomain = domain.Entity.ExDomainCode;
                         try
                         {
-                            List<ShareDevEntity> exShareEntities = new List<ShareDevEntity>();
-                            exShareEntities = deviceShareBusiness.GetShareCataLogList(ivs8aDomain, DevShareDirectType.ExDomain, shareTypes, CancelHook);
+                            List<ShareDevEntity> exShareEntities = deviceShareBusiness.GetShareCataLogList(ivs8aDomain, DevShareDirectType.ExDomain, shareTypes, CancelHook);
                             //过滤掉共享过的设备
                             exShareEntities = exShareEntities.Where(p => !DeviceCodeShareItemsDict.ContainsKey(p.OriginDevCode)).ToList();
 
@@ -118,11 +116,11 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                                 ExDomainEntity domainEntity = domain.Entity;
                                 // The result window is a UI element, so it must be created and
                                 // shown on the dispatcher thread, not on the worker.
-                                Application.Current.Dispatcher.CheckAndInvoke(new Action(() =>
+                                Application.Current.Dispatcher.CheckAndInvoke(() =>
                                 {
                                     WinDeviceShareResult win = new WinDeviceShareResult(domainEntity, addErrorList, SharingSourceItems);
                                     win.ShowDialog();
-                                }));
+                                });
 
                             }
 
@@ -157,24 +155,20 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 TreeItemBase item = stack.Pop();
                 item.Children.ForEach(stack.Push);
-                if (item is CameraTreeItemViewModel)
+                if (item is CameraTreeItemViewModel camera)
                 {
-                    CameraTreeItemViewModel camera = (CameraTreeItemViewModel)item;
                     SharingSourceItems[camera.CameraCode] = camera;
                 }
-                else if (item is AlarmDevItemViewModel)
+                else if (item is AlarmDevItemViewModel alarm)
                 {
-                    AlarmDevItemViewModel alarm = (AlarmDevItemViewModel)item;
                     SharingSourceItems[alarm.Entity.DevCode] = alarm;
                 }
-                else if (item is DeviceGroupItem)
+                else if (item is DeviceGroupItem group)
                 {
-                    DeviceGroupItem group = (DeviceGroupItem)item;
                     SharingSourceItems[group.Entity.GroupCode] = group;
                 }
-                else if (item is DomainTreeItem)
+                else if (item is DomainTreeItem domain)
                 {
-                    DomainTreeItem domain = (DomainTreeItem)item;
                     SharingSourceItems[domain.Entity.DomainCode] = domain;
                 }
 

@@ -387,7 +387,6 @@ this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnli
             CheckShareItemCommand = new DelegateCommand<TreeItemBase>(CheckShareItem);
             #endregion
 
-            DeviceTreeViewModel sourceTreeTm = null;
             CommonBusinesses commonBusinesses = new CommonBusinesses();
             var config = commonBusinesses.GetConfigInfo("ShadowCameraExDomainSharing", "SMU_CFG");
             string value = "";
@@ -399,22 +398,20 @@ this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnli
             // list or any other value gives a camera tree.
             if ("1" == value)
             {
-                sourceTreeTm = new DeviceTreeViewModel(new List<Entity.Enums.IVSDeviceType> { Entity.Enums.IVSDeviceType.Encoder }, true)
+                SourceTree = new DeviceTreeViewModel(new List<Entity.Enums.IVSDeviceType> { Entity.Enums.IVSDeviceType.Encoder }, true)
                 {
                     ShowEmptyGroups=true,
                     IsShowLocalAndSubDomainOnly=true
                 };
-                SourceTree = sourceTreeTm;
                 SourceTree.ShowDeviceType = Entity.Enums.IVSDeviceType.Encoder;
             }
             else
             {
-                sourceTreeTm = new DeviceTreeViewModel(new List<Entity.Enums.IVSDeviceType> { Entity.Enums.IVSDeviceType.Camera }, true)
+                SourceTree = new DeviceTreeViewModel(new List<Entity.Enums.IVSDeviceType> { Entity.Enums.IVSDeviceType.Camera }, true)
                 {
                     ShowEmptyGroups = true,
                     IsShowLocalAndSubDomainOnly = true
                 };
-                SourceTree = sourceTreeTm;
                 SourceTree.ShowDeviceType = Entity.Enums.IVSDeviceType.Camera;
             }
 

@@ -64,7 +64,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             }
             // Every camera kind from AnalogCamera through ExCamera shares type code 131, which
             // relies on those enum values being contiguous.
-            if ((int)devType <= (int)DevEnum.ExCamera && (int)devType >= (int)DevEnum.AnalogCamera)
+            if (devType <= DevEnum.ExCamera && devType >= DevEnum.AnalogCamera)
             {
                 sb.Append("131");
                 return;

@@ -52,8 +52,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                     LoadSubscribeDict();
                     // RootDataSource is bound to the grid, so it is replaced on the UI dispatcher
                     // between the Begin/End events to load in one pass.
-                    DispatcherExtention.CheckAndInvoke(
-                        Application.Current.Dispatcher,
+                    Application.Current.Dispatcher.CheckAndInvoke(
                         () =>
                         {
                             if (BeginDataUpdate != null)

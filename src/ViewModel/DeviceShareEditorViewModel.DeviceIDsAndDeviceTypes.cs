@@ -194,8 +194,8 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 // six random digits, and the loop repeats until the helper reports the ID unused.
                 // This assumes exactly six characters follow that digit, so the ID keeps
                 // WholeCodeLength characters.
-                sb.Remove(IndexOfNetworkSource + 1, 6);
-                var random = Utils.GetRandomNum(6);
+                sb.Remove(IndexOfNetworkSource + 1, LastRandomCount);
+                var random = Utils.GetRandomNum(LastRandomCount);
                 sb.Append(random);
                 setDeviceID = sb.ToString();
             }

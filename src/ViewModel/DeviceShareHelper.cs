@@ -34,7 +34,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             string deviceCode = originCode.Split('#')[0];
             newDeviceID = deviceCode;
             //验证长度、数字
-            if (deviceCode.Length == 20 && regex.IsMatch(deviceCode))
+            if (deviceCode.Length == DeviceShareEditorViewModel.WholeCodeLength && regex.IsMatch(deviceCode))
             {
                 // Characters at index 10 to 12 hold the type code, right after the ten-digit base.
                 string codeTypeStr = deviceCode.Substring(baseCount, typeCount);

@@ -49,7 +49,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                     deleteItems.Add(sharetreeItem);
             }
 
-            var selectedCamerasItems = deleteItems.Where(p => p.Entity.IsDevice == false).ToHashSet();
+            var selectedGroupItems = deleteItems.Where(p => p.Entity.IsDevice == false).ToHashSet();
 
             DevShareParamEntity devShareParam = new DevShareParamEntity();
             devShareParam.DomainCode = this.SelectedExDomainItem.Entity.ExDomainCode;
@@ -69,9 +69,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 // A group ID is sent only when exactly one non-device row is selected; with zero
                 // or several groups the GroupID keeps the value DevShareParamEntity starts with.
-                if (selectedCamerasItems.Count() == 1)
+                if (selectedGroupItems.Count() == 1)
                 {
-                    devShareParam.GroupID = selectedCamerasItems.ElementAt(0).Entity.OriginDevCode;
+                    devShareParam.GroupID = selectedGroupItems.ElementAt(0).Entity.OriginDevCode;
                 }
                 // Rows are collapsed by DeviceID, so a device selected both directly and through a
                 // duplicate row is sent once.
@@ -126,11 +126,11 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                         });
 
                     }
-                    // Hiding runs after the refresh was requested, so newly unshared devices are
+                    // Hiding runs after the refresh was requested, so the devices still shared are
                     // filtered out of the view.
                     if (IsShowOnlyShared)
                     {
-                        HideUnsharedDevices();
+                        HideSharedDevices();
                     }
                 }
                 catch (IVSException ex)
@@ -204,9 +204,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 {
                     if (selectedItem is DomainTreeItem)//选中是逻辑域节点
                     {
-                        DomainTreeItem groupItem = selectedItem as DomainTreeItem;
-                        devShareParam.IsExDomain = groupItem.Entity.IsExDomain;
-                        devShareParam.DomainCode = groupItem.Entity.DomainCode;
+                        DomainTreeItem domainItem = selectedItem as DomainTreeItem;
+                        devShareParam.IsExDomain = domainItem.Entity.IsExDomain;
+                        devShareParam.DomainCode = domainItem.Entity.DomainCode;
                         devShareParam.GroupID = "0";
                     }
                     else if (selectedItem is DeviceGroupItem)//选中是设备组节点
@@ -272,7 +272,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                         ShareSelectedItems(sourceSelectedTreeItems, parent, collection, devShareParam);
                         if (IsShowOnlyShared)
                         {
-                            HideUnsharedDevices();
+                            HideSharedDevices();
                         }
                         this.LoadShareInfo(SelectedExDomainItem);
                         IsLoading = false;
@@ -328,32 +328,32 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             ShareDevEntity shareObj = null;
             if (groupItem is DomainTreeItem)//选中是逻辑域节点
             {
-                DomainTreeItem groupItem2 = groupItem as DomainTreeItem;
-                devShareParam.IsExDomain = groupItem2.Entity.IsExDomain;
-                devShareParam.DomainCode = groupItem2.Entity.DomainCode;
+                DomainTreeItem domainItem = groupItem as DomainTreeItem;
+                devShareParam.IsExDomain = domainItem.Entity.IsExDomain;
+                devShareParam.DomainCode = domainItem.Entity.DomainCode;
                 devShareParam.GroupID = "0";
                 shareObj = new ShareDevEntity()
                 {
                      DeviceType = DevEnum.Regional,
-                      OriginDevCode = string.Format("{0}#{1}", "0", groupItem2.Entity.DomainCode),
+                      OriginDevCode = string.Format("{0}#{1}", "0", domainItem.Entity.DomainCode),
                        ParentID = string.Empty,
-                        Name = groupItem2.Entity.DomainName,
+                        Name = domainItem.Entity.DomainName,
                         DeviceID = string.Empty,
                         ParentGroupID = GetParentGroupID(groupItem)
                 };
             }
             else if (groupItem is DeviceGroupItem)//选中是设备组节点
             {
-                DeviceGroupItem groupItem2 = (groupItem as DeviceGroupItem);
-                devShareParam.IsExDomain = groupItem2.Entity.IsExDomain;
-                devShareParam.DomainCode = groupItem2.Entity.DomainCode;
-                devShareParam.GroupID = groupItem2.Entity.GroupID;
+                DeviceGroupItem deviceGroupItem = groupItem as DeviceGroupItem;
+                devShareParam.IsExDomain = deviceGroupItem.Entity.IsExDomain;
+                devShareParam.DomainCode = deviceGroupItem.Entity.DomainCode;
+                devShareParam.GroupID = deviceGroupItem.Entity.GroupID;
                 shareObj = new ShareDevEntity()
                 {
                     DeviceType = DevEnum.Regional,
-                     OriginDevCode = groupItem2.Entity.GroupCode,
+                     OriginDevCode = deviceGroupItem.Entity.GroupCode,
                       ParentID = string.Empty,
-                       Name = groupItem2.Entity.GroupName,
+                       Name = deviceGroupItem.Entity.GroupName,
                        DeviceID = string.Empty,
                         ParentGroupID = GetParentGroupID(groupItem)
                 };

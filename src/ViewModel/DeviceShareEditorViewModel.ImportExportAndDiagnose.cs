@@ -443,25 +443,25 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
 
         public void GetSelectedShareDevices(ShareDevEntity item)
         {
-            List<ShareDevEntity> getListInfo = deviceShareBusiness.LoadSharedDevInfo(SelectedExDomainItem.Entity.ExDomainCode, ShowDevTypes, CancelHook, string.Empty, string.Empty, item.ConnctionCode);
-            if (getListInfo != null && getListInfo.Count() > 0)
+            List<ShareDevEntity> shareDevList = deviceShareBusiness.LoadSharedDevInfo(SelectedExDomainItem.Entity.ExDomainCode, ShowDevTypes, CancelHook, string.Empty, string.Empty, item.ConnctionCode);
+            if (shareDevList != null && shareDevList.Count() > 0)
             {
 
-                foreach (ShareDevEntity list in getListInfo)
+                foreach (ShareDevEntity shareDev in shareDevList)
                 {
-                    if (list.DeviceType == DevEnum.Device)
+                    if (shareDev.DeviceType == DevEnum.Device)
                     {
                         // Recursion follows nested devices down to cameras at any depth. Each
                         // level makes another server call through the same CancelHook.
-                        GetSelectedShareDevices(list);
+                        GetSelectedShareDevices(shareDev);
                     }
-                    else if (list.DeviceType == DevEnum.Camera)
+                    else if (shareDev.DeviceType == DevEnum.Camera)
                     {
                         // Same five-column layout as the camera rows in GetDeviceText, so nested
                         // cameras and directly selected cameras export identically; here the code
                         // and name come from the entity itself.
                         string CameraParameter = string.Format("{0},{1},{2},{3},{4}",
-                        "\t" + list.GroupID, list.DeviceType, list.OriginDevCode, "\t" + list.DeviceID, list.Name);
+                        "\t" + shareDev.GroupID, shareDev.DeviceType, shareDev.OriginDevCode, "\t" + shareDev.DeviceID, shareDev.Name);
                         ExportContent.Add(CameraParameter);
                     }
                 }
@@ -490,7 +490,7 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         }
         #endregion
 
-        #region download device status template
+        #region 视频质量诊断
 
         internal void StartCheckDiagnoseResult()
         {

@@ -174,16 +174,16 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
 
             }
         }
-        private void ShowUnSharedDevices()
+        private void ShowSharedDevices()
         {
             //隐藏已共享的
-            HideUnsharedDevices();
+            HideSharedDevices();
 
-            //显示未共享的
-            var unsharedDevices = SourceTree.DevcieItemList.Where(p => DeviceCodeShareItemsDict.ContainsKey(p.DeviceEntity.DeviceCode)).GroupBy(p => p.Parent, p => p).ToList();
+            //显示已共享的
+            var sharedDevices = SourceTree.DevcieItemList.Where(p => DeviceCodeShareItemsDict.ContainsKey(p.DeviceEntity.DeviceCode)).GroupBy(p => p.Parent, p => p).ToList();
             StartDataUpdate(() =>
             {
-                unsharedDevices.ForEach(p =>
+                sharedDevices.ForEach(p =>
                 {
                     // Items are inserted by the source comparer so they keep their place in the
                     // tree.
@@ -195,12 +195,12 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         /// 设备列表(设备删除)事件
         /// 隐藏已经共享的设备
         /// </summary>
-        public void HideUnsharedDevices()
+        public void HideSharedDevices()
         {
-            var unsharedDevices = SourceTree.DevcieItemList.Where(p => DeviceCodeShareItemsDict.ContainsKey(p.DeviceEntity.DeviceCode)).GroupBy(a => a.Parent, p => p).ToList();
+            var sharedDevices = SourceTree.DevcieItemList.Where(p => DeviceCodeShareItemsDict.ContainsKey(p.DeviceEntity.DeviceCode)).GroupBy(a => a.Parent, p => p).ToList();
             StartDataUpdate(() =>
             {
-                unsharedDevices.ForEach(p =>
+                sharedDevices.ForEach(p =>
                 {
                     // Removal is grouped by parent, so each parent's child list changes once per
                     // update.

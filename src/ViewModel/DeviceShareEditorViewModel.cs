@@ -123,9 +123,9 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 }
                 Set(() => IsShowOnlyShared, value);
                 if (value)
-                    HideUnsharedDevices();
+                    HideSharedDevices();
                 else
-                    ShowUnSharedDevices();
+                    ShowSharedDevices();
                 if (CtrlDeviceShareEditor != null)
                 {
                     if (CtrlDeviceShareEditor.sourceView.Nodes.Any())
@@ -446,7 +446,7 @@ this.SourceTree.DevcieItemList.Where(p => (p as CameraTreeItemViewModel)?.IsOnli
         {
             if (IsShowOnlyShared)
             {
-                HideUnsharedDevices();
+                HideSharedDevices();
             }
         }
 

@@ -161,10 +161,10 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 return DevEnum.Camera;
             }
-            AlarmDevItemViewModel alarmIn = item as AlarmDevItemViewModel;
-            if (alarmIn != null)
+            AlarmDevItemViewModel alarmItem = item as AlarmDevItemViewModel;
+            if (alarmItem != null)
             {
-                if (alarmIn.Entity.ChannelType == ChannelTypeEnum.AlarmOut)
+                if (alarmItem.Entity.ChannelType == ChannelTypeEnum.AlarmOut)
                 {
                     return DevEnum.AlarmOut;
                 }

@@ -258,14 +258,14 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
         private void SubscribeItem(TreeItemBase item)
         {
             var list = new List<CatalogSubscribeEntity>();
-            var catalog1 = new CatalogSubscribeEntity
+            var catalog = new CatalogSubscribeEntity
             {
                 LocalDevCode = GetLocalCode(item),
                 Direct = DirectEnum.RESOURCE,
                 StartTime = string.Empty,
                 EndTime = string.Empty
             };
-            list.Add(catalog1);
+            list.Add(catalog);
             if (IsSubscribed(item, SubscribeDict))
             {
                 try
@@ -380,14 +380,14 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 if (domainItem.IsChecked == true)
                 {
-                    var catalog1 = new CatalogSubscribeEntity
+                    var catalog = new CatalogSubscribeEntity
                     {
                         LocalDevCode = GetLocalCode(domainItem),
                         Direct = DirectEnum.RESOURCE,
                         StartTime = string.Empty,
                         EndTime = string.Empty
                     };
-                    list.Add(catalog1);
+                    list.Add(catalog);
                     continue;
                 }
                 // The descent predicate stops at checked nodes, so a checked parent is sent once
@@ -470,13 +470,13 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
             {
                 if (domainItem.IsChecked == true)
                 {
-                    var catalog1 = new CatalogSubscribeEntity
+                    var catalog = new CatalogSubscribeEntity
                     {
                         LocalDevCode = GetLocalCode(domainItem),
                         Direct = DirectEnum.RESOURCE,
                         IsCancel = true
                     };
-                    list.Add(catalog1);
+                    list.Add(catalog);
                     continue;
                 }
                 SystemUtils.RecursionAction(domainItem.Children.OfType<ShareDevTreeItemViewModel>(),
@@ -560,10 +560,10 @@ namespace JALLATIX.CU.DeviceShare.ViewModel
                 return shareDev.Code;
             }
 
-            var share = item as ExDomainTreeItemViewModel;
-            if (share != null)
+            var exDomain = item as ExDomainTreeItemViewModel;
+            if (exDomain != null)
             {
-                return string.Format("{0}#{1}", share.Code, SingletonObj.LoginDomainCode);
+                return string.Format("{0}#{1}", exDomain.Code, SingletonObj.LoginDomainCode);
             }
             return string.Empty;
         }
